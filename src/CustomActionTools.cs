@@ -75,12 +75,10 @@ namespace Dorvara.Plugins.Autodesk
             foreach (string file in files)
             {
                 string content = File.ReadAllText(file);
-                // Only the first match is removed, so a file holding two copies keeps one after a
-                // single call.
-                Match match = regex.Match(content);
-                if (match.Success)
+                // Every match is removed, so a file holding two copies keeps none.
+                if (regex.IsMatch(content))
                 {
-                    content = content.Remove(match.Index, match.Length);
+                    content = regex.Replace(content, string.Empty);
                     if (logger != null)
                         logger("Removing from file " + file);
                     File.WriteAllText(file, content);

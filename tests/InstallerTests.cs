@@ -83,6 +83,7 @@ namespace Dorvara.Plugins.Autodesk.Tests
             var (edited, untouched) = Layout();
             string[] before = Array.ConvertAll(untouched, File.ReadAllText);
             CuixEditor.AddToolbar(2017, maxRoot, Toolbar, Marker, Toolbar);
+            File.WriteAllText(edited[0], Toolbar + Original + Toolbar);
 
             CuixEditor.RemoveToolbar(2017, maxRoot, Toolbar);
 
