@@ -114,6 +114,16 @@ namespace Dorvara.Plugins.Autodesk.Tests
         }
 
         [Fact]
+        public void LoadEmbeddedResourceReadsTheToolbarByShortAndFullName()
+        {
+            string toolbar = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../src/Max/CuixEditor/Toolbar.xml"));
+
+            Assert.Equal(toolbar, CustomActionTools.LoadEmbeddedResource("Max.CuixEditor.Toolbar.xml"));
+            Assert.Equal(toolbar, CustomActionTools.LoadEmbeddedResource("Dorvara.Plugins.Autodesk.Max.CuixEditor.Toolbar.xml"));
+            Assert.Null(CustomActionTools.LoadEmbeddedResource("Max.CuixEditor.Missing.xml"));
+        }
+
+        [Fact]
         public void InsertAndRemoveTextTellTheLoggerOfEachFileWritten()
         {
             string hit = Cuix(Original, root, "Hit.cuix");
