@@ -16,8 +16,7 @@ namespace Dorvara.Plugins.Autodesk.Example
 
         public static int Main(string[] args)
         {
-            int maxVersion = 0;
-            if (args.Length != 3 || (args[0] != "install" && args[0] != "uninstall") || !int.TryParse(args[1], out maxVersion))
+            if (args.Length != 3 || (args[0] != "install" && args[0] != "uninstall") || !int.TryParse(args[1], out int maxVersion))
             {
                 Console.Error.WriteLine("usage: install|uninstall <maxVersion> <maxRoot>");
                 return 2;
