@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Dorvara.Plugins.Autodesk;
 
 namespace Dorvara.Plugins.Autodesk.Max.CuixEditor
 {
